@@ -561,6 +561,16 @@ namespace UniExpQuestionnaire
                                     else CurrentQuestion.CorrectAnswers = "";
                                     continue;
                                 }
+
+                                start = "<Note>";
+                                if (s.Contains(start))
+                                {
+                                    CurrentQuestion.Note = s.Substring(s.IndexOf(start) + start.Length);
+                                    if (CurrentQuestion.Note.IndexOf("</") > 0)
+                                        CurrentQuestion.Note = CurrentQuestion.Note.Substring(0, CurrentQuestion.Note.IndexOf("</"));
+                                    else CurrentQuestion.Note = "";
+                                    continue;
+                                }
                             }
                             // Options and scores are matched by position after splitting on ';'.
                             // For example, "Yes;No" with "1;0" gives Yes→1 and No→0, and "Yes;No"
