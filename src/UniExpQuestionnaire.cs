@@ -28,13 +28,16 @@ namespace UniExpQuestionnaire
         public string Note = "";
 
         /// <summary>
-        /// Only the name, description, variable names, questions and note are reset. Score, Answer,
-        /// Result, LayoutWidth and MaxLayoutHeight keep their previous values across reads.
+        /// The name, description, variable names, questions and note are cleared, and LayoutWidth
+        /// and MaxLayoutHeight go back to the defaults that SaveQuestionnaire leaves out. Score,
+        /// Answer and Result keep their previous values across reads.
         /// </summary>
         public void InitQuestionnaire()
         {
             Name = "";
             Description = "";
+            LayoutWidth = 1000;
+            MaxLayoutHeight = 1600;
             VariableNames = "";
             Questions.Clear();
             Note = "";
@@ -318,7 +321,8 @@ namespace UniExpQuestionnaire
                                 }
 
                                 // Image attributes are only read from a line containing "<Image ".
-                                // The continue after FileName ends processing of that line.
+                                // FileName, Width and Height may stand on one line, as
+                                // SaveQuestionnaire writes them.
                                 start = "<Image ";
                                 if (s.Contains(start))
                                 {
@@ -329,7 +333,6 @@ namespace UniExpQuestionnaire
                                         if (CurrentQuestion.ImageFile.IndexOf("\"") > 0)
                                             CurrentQuestion.ImageFile = CurrentQuestion.ImageFile.Substring(0, CurrentQuestion.ImageFile.IndexOf("\""));
                                         else CurrentQuestion.ImageFile = "";
-                                        continue;
                                     }
 
                                     start = "Width=\"";
@@ -384,7 +387,7 @@ namespace UniExpQuestionnaire
                                 }
 
                                 // Video is handled like Image: FileName, then Width and Height
-                                // when FileName is not on the line.
+                                // from the same line.
                                 start = "<Video ";
                                 if (s.Contains(start))
                                 {
@@ -395,7 +398,6 @@ namespace UniExpQuestionnaire
                                         if (CurrentQuestion.VideoFile.IndexOf("\"") > 0)
                                             CurrentQuestion.VideoFile = CurrentQuestion.VideoFile.Substring(0, CurrentQuestion.VideoFile.IndexOf("\""));
                                         else CurrentQuestion.VideoFile = "";
-                                        continue;
                                     }
 
                                     start = "Width=\"";
@@ -508,8 +510,8 @@ namespace UniExpQuestionnaire
                                     continue;
                                 }
 
-                                // As with ScalePointNumber, an empty value means 0, and
-                                // SaveQuestionnaire omits a start point of 0.
+                                // As with ScalePointNumber, an empty value means 0. SaveQuestionnaire
+                                // omits a start point of 1, the question's default.
                                 start = "<ScaleStartPoint>";
                                 if (s.Contains(start))
                                 {
@@ -625,74 +627,78 @@ namespace UniExpQuestionnaire
             try
             {
                 // false overwrites any existing file instead of appending.
-                sw = new StreamWriter(QuestionnaireFileName, false, Encoding.UTF8);
-                sw.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-                sw.WriteLine("<Questionnaire Name=\"" + Name + "\">");
-                if(!string.IsNullOrEmpty(Description))
-                    sw.WriteLine("\t<Description>" + Description + "</Description>");
-                // Default values 1000 and 1600 are not written. On reading, a file without these
-                // tags leaves the fields unchanged.
-                if (LayoutWidth != 1000)
-                    sw.WriteLine("\t<LayoutWidth>" + LayoutWidth + "</LayoutWidth>");
-                if (MaxLayoutHeight != 1600)
-                    sw.WriteLine("\t<MaxLayoutHeight>" + MaxLayoutHeight + "</MaxLayoutHeight>");
-                if (!string.IsNullOrEmpty(Note))
-                    sw.WriteLine("\t<Note>" + Note + "</Note>");
+                using (sw = new StreamWriter(QuestionnaireFileName, false, Encoding.UTF8))
+                {
+                    sw.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
+                    sw.WriteLine("<Questionnaire Name=\"" + Name + "\">");
+                    if(!string.IsNullOrEmpty(Description))
+                        sw.WriteLine("\t<Description>" + Description + "</Description>");
+                    // Default values 1000 and 1600 are not written. On reading, a file without these
+                    // tags gets them back from InitQuestionnaire.
+                    if (LayoutWidth != 1000)
+                        sw.WriteLine("\t<LayoutWidth>" + LayoutWidth + "</LayoutWidth>");
+                    if (MaxLayoutHeight != 1600)
+                        sw.WriteLine("\t<MaxLayoutHeight>" + MaxLayoutHeight + "</MaxLayoutHeight>");
+                    if (!string.IsNullOrEmpty(Note))
+                        sw.WriteLine("\t<Note>" + Note + "</Note>");
 
-                if (Questions.Count > 0)
-                    for (int i = 0; i < Questions.Count; i++)
-                    {
-                        // SeqNum and VariableName always go on the opening tag as attributes, even
-                        // when empty.
-                        sw.WriteLine("\t<Question SeqNum=\"" + Questions[i].SeqNum.ToString() + "\" VariableName=\"" + Questions[i].VariableName + "\">");
-                        if (!string.IsNullOrEmpty(Questions[i].Text))
-                            sw.WriteLine("\t\t<Text>" + Questions[i].Text + "</Text>");
-                        if (!string.IsNullOrEmpty(Questions[i].ImageFile))
-                            sw.WriteLine("\t\t<Image FileName=\"" + Questions[i].ImageFile + "\" Width=\"" +
-                                Questions[i].ImageWidth.ToString() + "\" Height=\"" + Questions[i].ImageHeight.ToString() + "\"></Image>");
-                        if (!string.IsNullOrEmpty(Questions[i].VideoFile))
-                            sw.WriteLine("\t\t<Video FileName=\"" + Questions[i].VideoFile + "\" Width=\"" +
-                                Questions[i].VideoWidth.ToString() + "\" Height=\"" + Questions[i].VideoHeight.ToString() + "\"></Video>");
-                        if (!string.IsNullOrEmpty(Questions[i].AudioFile))
-                            sw.WriteLine("\t\t<Audio FileName=\"" + Questions[i].AudioFile + "\"></Audio>");
-                        if (!string.IsNullOrEmpty(Questions[i].Type))
-                            sw.WriteLine("\t\t<Type>" + Questions[i].Type + "</Type>");
-                        // Options and scores are written only for the types 多选题 and 单选题, and scale
-                        // settings only for 评分题. Other types drop those fields on save.
-                        switch (Questions[i].Type)
+                    if (Questions.Count > 0)
+                        for (int i = 0; i < Questions.Count; i++)
                         {
-                            case "多选题":
-                            case "单选题":
-                                if (!string.IsNullOrEmpty(Questions[i].OptionalAnswers))
-                                    sw.WriteLine("\t\t<OptionalAnswers>" + Questions[i].OptionalAnswers + "</OptionalAnswers>");
-                                if (!string.IsNullOrEmpty(Questions[i].OptionalScores))
-                                    sw.WriteLine("\t\t<OptionalScores>" + Questions[i].OptionalScores + "</OptionalScores>");
-                                break;
-                            case "评分题":
-                                if (!string.IsNullOrEmpty(Questions[i].ScaleLabels))
-                                    sw.WriteLine("\t\t<ScaleLabels>" + Questions[i].ScaleLabels + "</ScaleLabels>");
-                                // 0 means unset, so a zero point count or start point is omitted
-                                // and reads back as 0.
-                                if (Questions[i].ScalePointNumber != 0)
-                                    sw.WriteLine("\t\t<ScalePointNumber>" + Questions[i].ScalePointNumber.ToString() + "</ScalePointNumber>");
-                                if (Questions[i].ScaleStartPoint != 0)
-                                    sw.WriteLine("\t\t<ScaleStartPoint>" + Questions[i].ScaleStartPoint.ToString() + "</ScaleStartPoint>");
-                                break;
+                            // SeqNum and VariableName always go on the opening tag as attributes, even
+                            // when empty.
+                            sw.WriteLine("\t<Question SeqNum=\"" + Questions[i].SeqNum.ToString() + "\" VariableName=\"" + Questions[i].VariableName + "\">");
+                            if (!string.IsNullOrEmpty(Questions[i].Text))
+                                sw.WriteLine("\t\t<Text>" + Questions[i].Text + "</Text>");
+                            if (!string.IsNullOrEmpty(Questions[i].ImageFile))
+                                sw.WriteLine("\t\t<Image FileName=\"" + Questions[i].ImageFile + "\" Width=\"" +
+                                    Questions[i].ImageWidth.ToString() + "\" Height=\"" + Questions[i].ImageHeight.ToString() + "\"></Image>");
+                            if (!string.IsNullOrEmpty(Questions[i].VideoFile))
+                                sw.WriteLine("\t\t<Video FileName=\"" + Questions[i].VideoFile + "\" Width=\"" +
+                                    Questions[i].VideoWidth.ToString() + "\" Height=\"" + Questions[i].VideoHeight.ToString() + "\"></Video>");
+                            if (!string.IsNullOrEmpty(Questions[i].AudioFile))
+                                sw.WriteLine("\t\t<Audio FileName=\"" + Questions[i].AudioFile + "\"></Audio>");
+                            if (!string.IsNullOrEmpty(Questions[i].Type))
+                                sw.WriteLine("\t\t<Type>" + Questions[i].Type + "</Type>");
+                            // Options and scores are written only for the types 多选题 and 单选题, and scale
+                            // settings only for 评分题. Other types drop those fields on save.
+                            switch (Questions[i].Type)
+                            {
+                                case "多选题":
+                                case "单选题":
+                                    if (!string.IsNullOrEmpty(Questions[i].OptionalAnswers))
+                                        sw.WriteLine("\t\t<OptionalAnswers>" + Questions[i].OptionalAnswers + "</OptionalAnswers>");
+                                    if (!string.IsNullOrEmpty(Questions[i].OptionalScores))
+                                        sw.WriteLine("\t\t<OptionalScores>" + Questions[i].OptionalScores + "</OptionalScores>");
+                                    break;
+                                case "评分题":
+                                    if (!string.IsNullOrEmpty(Questions[i].ScaleLabels))
+                                        sw.WriteLine("\t\t<ScaleLabels>" + Questions[i].ScaleLabels + "</ScaleLabels>");
+                                    // A point count of 0 and a start point of 1 are a question's
+                                    // defaults, so they are omitted and read back as they were.
+                                    if (Questions[i].ScalePointNumber != 0)
+                                        sw.WriteLine("\t\t<ScalePointNumber>" + Questions[i].ScalePointNumber.ToString() + "</ScalePointNumber>");
+                                    if (Questions[i].ScaleStartPoint != 1)
+                                        sw.WriteLine("\t\t<ScaleStartPoint>" + Questions[i].ScaleStartPoint.ToString() + "</ScaleStartPoint>");
+                                    break;
+                            }
+                            if (!string.IsNullOrEmpty(Questions[i].DefaultAnswer))
+                                sw.WriteLine("\t\t<DefaultAnswer>" + Questions[i].DefaultAnswer + "</DefaultAnswer>");
+                            if (Questions[i].Score != 0)
+                                sw.WriteLine("\t\t<DefaultScore>" + Questions[i].Score.ToString() + "</DefaultScore>");
+                            if (!string.IsNullOrEmpty(Questions[i].CorrectAnswers))
+                                sw.WriteLine("\t\t<CorrectAnswers>" + Questions[i].CorrectAnswers + "</CorrectAnswers>");
+                            if (!string.IsNullOrEmpty(Questions[i].Note))
+                                sw.WriteLine("\t\t<Note>" + Questions[i].Note + "</Note>");
+                            sw.WriteLine("\t</Question>");
                         }
-                        if (!string.IsNullOrEmpty(Questions[i].DefaultAnswer))
-                            sw.WriteLine("\t\t<DefaultAnswer>" + Questions[i].DefaultAnswer + "</DefaultAnswer>");
-                        if (!string.IsNullOrEmpty(Questions[i].CorrectAnswers))
-                            sw.WriteLine("\t\t<CorrectAnswers>" + Questions[i].CorrectAnswers + "</CorrectAnswers>");
-                        if (!string.IsNullOrEmpty(Questions[i].Note))
-                            sw.WriteLine("\t\t<Note>" + Questions[i].Note + "</Note>");
-                        sw.WriteLine("\t</Question>");
-                    }
                 
-                sw.WriteLine("</Questionnaire>");
-                // Flush before Close writes any buffered lines to the file before the handle is
-                // released.
-                sw.Flush();
-                sw.Close();
+                    sw.WriteLine("</Questionnaire>");
+                    // Flush before Close writes any buffered lines to the file before the handle is
+                    // released.
+                    sw.Flush();
+                    sw.Close();
+                }
             }
             catch (Exception e)
             {

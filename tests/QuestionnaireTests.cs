@@ -137,14 +137,14 @@ namespace UniExpQuestionnaire.Tests
             var q = new UniExpQuestionnaire { Name = "保存", Description = "Saved", LayoutWidth = 700, MaxLayoutHeight = 900, Note = "n" };
             q.Questions.Add(new UniExpQuestion
             {
-                SeqNum = 1, VariableName = "choice", Text = "Pick one", ImageFile = "p.png", VideoFile = "m.mp4",
-                AudioFile = "s.wav", Type = "单选题", OptionalAnswers = "A;B;C", OptionalScores = "3;2;1",
-                DefaultAnswer = "B", CorrectAnswers = "A", Note = "first"
+                SeqNum = 1, VariableName = "choice", Text = "Pick one", ImageFile = "p.png", ImageWidth = 640, ImageHeight = 480,
+                VideoFile = "m.mp4", VideoWidth = 320, VideoHeight = 240, AudioFile = "s.wav", Type = "单选题",
+                OptionalAnswers = "A;B;C", OptionalScores = "3;2;1", DefaultAnswer = "B", Score = 2.5, CorrectAnswers = "A", Note = "first"
             });
             q.Questions.Add(new UniExpQuestion
             {
                 SeqNum = 2, VariableName = "scale", Text = "How much", Type = "评分题", ScaleLabels = "low;high",
-                ScalePointNumber = 5, ScaleStartPoint = 2, Note = "second"
+                ScalePointNumber = 5, ScaleStartPoint = 0, Note = "second"
             });
             string path = Path.Combine(folder, "saved.xml");
 
@@ -165,12 +165,17 @@ namespace UniExpQuestionnaire.Tests
                 Assert.Equal(pair.saved.VariableName, pair.read.VariableName);
                 Assert.Equal(pair.saved.Text, pair.read.Text);
                 Assert.Equal(pair.saved.ImageFile, pair.read.ImageFile);
+                Assert.Equal(pair.saved.ImageWidth, pair.read.ImageWidth);
+                Assert.Equal(pair.saved.ImageHeight, pair.read.ImageHeight);
                 Assert.Equal(pair.saved.VideoFile, pair.read.VideoFile);
+                Assert.Equal(pair.saved.VideoWidth, pair.read.VideoWidth);
+                Assert.Equal(pair.saved.VideoHeight, pair.read.VideoHeight);
                 Assert.Equal(pair.saved.AudioFile, pair.read.AudioFile);
                 Assert.Equal(pair.saved.Type, pair.read.Type);
                 Assert.Equal(pair.saved.OptionalAnswers, pair.read.OptionalAnswers);
                 Assert.Equal(pair.saved.OptionalScores, pair.read.OptionalScores);
                 Assert.Equal(pair.saved.DefaultAnswer, pair.read.DefaultAnswer);
+                Assert.Equal(pair.saved.Score, pair.read.Score);
                 Assert.Equal(pair.saved.CorrectAnswers, pair.read.CorrectAnswers);
                 Assert.Equal(pair.saved.ScaleLabels, pair.read.ScaleLabels);
                 Assert.Equal(pair.saved.ScalePointNumber, pair.read.ScalePointNumber);
@@ -193,7 +198,8 @@ namespace UniExpQuestionnaire.Tests
             Assert.Equal("", q.Description);
             Assert.Equal("", q.Note);
             Assert.Equal("", q.VariableNames);
-            Assert.Equal(900, q.LayoutWidth);
+            Assert.Equal(1000, q.LayoutWidth);
+            Assert.Equal(1600, q.MaxLayoutHeight);
         }
 
         [Theory]
