@@ -694,10 +694,6 @@ namespace UniExpQuestionnaire
                         }
                 
                     sw.WriteLine("</Questionnaire>");
-                    // Flush before Close writes any buffered lines to the file before the handle is
-                    // released.
-                    sw.Flush();
-                    sw.Close();
                 }
             }
             catch (Exception e)
